@@ -13,11 +13,11 @@ namespace backup {
     public class DBconn : IDisposable {
 
         public enum State { Close=0, Open=1 };
-        static readonly string _servername = "203.0.113.10";
-        static readonly string _user = "<db_user>";
+        static readonly string _servername = Environment.GetEnvironmentVariable("DB_SERVER") ?? "203.0.113.10";
+        static readonly string _user = Environment.GetEnvironmentVariable("DB_USER") ?? "<db_user>";
         static readonly string _database = "easy_databackup";
         static readonly string _port = "3306";
-        static readonly string _password = "<db_password>";
+        static readonly string _password = Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "<db_password>";
         string connectionstring;
 
         MySqlConnection conn;
