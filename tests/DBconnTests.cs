@@ -85,7 +85,7 @@ public class DBconnTests : IDisposable {
     [Fact]
     public void InsertRestoreListRecordsTheRowAndReturnsFalseOnFailure() {
         Assert.True(db.InsertRestoreList(webid, "pc1", "office1", "/data", "a.bak", new DateTime(2026, 3, 4), 99));
-        Assert.Equal(99L, Scalar("SELECT data_size FROM easy_databackup.database_restorelog WHERE webid = @p0 AND file_name = 'a.bak'", webid));
+        Assert.Equal(99L, Scalar("SELECT data_size FROM easy_databackup.database_restorelog WHERE webid = @p0 AND file_name = @p1", webid, "a.bak"));
 
         db.CloseDB();
         Assert.False(db.InsertRestoreList(webid, "pc1", "office1", "/data", "b.bak", DateTime.Now, 1));
