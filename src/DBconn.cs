@@ -52,9 +52,9 @@ namespace backup {
                 }
                 catch {
                 } finally {
-                    // DBState is set to Open even when conn.Open throws, because the catch
-                    // swallows the error.
-                    this.DBState = State.Open;
+                    // DBState follows the connection, so it stays Close when conn.Open throws and
+                    // OpenDB can be called again.
+                    this.DBState = conn.State == ConnectionState.Open ? State.Open : State.Close;
                 }
             }
         }

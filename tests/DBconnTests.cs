@@ -30,6 +30,11 @@ public class DBconnTests : IDisposable {
         Scalar("INSERT INTO sollerex.tbl_backup_month (web_id, sdate, edate) VALUES (@p0, @p1, @p2)", webid, sdate, edate);
     }
 
+    // DBconn reads its settings once per domain, so a refused login is tried in a domain of its own.
+    static void OpenWithRefusedPassword() {
+        using (DBconn refused = new DBconn()) AppDomain.CurrentDomain.SetData("state", refused.DBState);
+    }
+
     [Fact]
     public void ClosesAndReopensTheConnection() {
         Assert.Equal(DBconn.State.Open, db.DBState);
@@ -38,6 +43,17 @@ public class DBconnTests : IDisposable {
         db.OpenDB();
         Assert.Equal(DBconn.State.Open, db.DBState);
         Assert.Equal(new[] { "", "" }, db.GetServicePeriod(webid));
+
+        string password = Environment.GetEnvironmentVariable("DB_PASSWORD");
+        Environment.SetEnvironmentVariable("DB_PASSWORD", password + "-wrong");
+        AppDomain domain = AppDomain.CreateDomain("refused", null, AppDomain.CurrentDomain.SetupInformation);
+        try {
+            domain.DoCallBack(OpenWithRefusedPassword);
+            Assert.Equal(DBconn.State.Close, domain.GetData("state"));
+        } finally {
+            Environment.SetEnvironmentVariable("DB_PASSWORD", password);
+            AppDomain.Unload(domain);
+        }
     }
 
     [Fact]
