@@ -156,7 +156,7 @@ namespace backup {
 
             // edate is compared with today's date and no time, so a period whose end date is today
             // still counts as current.
-            comm.CommandText = string.Format("SELECT DATE_FORMAT(sdate, '%Y-%m-%d') AS start_date,DATE_FORMAT(edate, '%Y-%m-%d') AS end_date  from sollerex.tbl_backup_month where web_id=@webid AND sdate <= now() AND edate >=DATE_FORMAT(now(), '%Y-%m-%d');");
+            comm.CommandText = "SELECT DATE_FORMAT(sdate, '%Y-%m-%d') AS start_date,DATE_FORMAT(edate, '%Y-%m-%d') AS end_date  from sollerex.tbl_backup_month where web_id=@webid AND sdate <= now() AND edate >=DATE_FORMAT(now(), '%Y-%m-%d');";
 
             // This call is outside the try, so a failing query throws to the caller. Only read
             // errors are swallowed.
